@@ -3,7 +3,6 @@
  * auxiliary= argument to them, imports every other argument as a script file and prints its text
  * on standard output, then saves the preferences and prints them as JSON on standard error.
  */
-using System.IO;
 using System.Text.Json;
 
 namespace AIHandwritingPrompt.Windows;
