@@ -41,15 +41,18 @@ static class ScriptFileImporter
     private static string ReadPlain(string file)
     {
         var bytes = File.ReadAllBytes(file);
-        // Tries strict UTF-8, then UTF-16 little-endian, then UTF-16 big-endian. Each decoder
-        // throws on invalid bytes, so the loop moves on to the next one instead of returning
-        // replacement characters.
+        // Tries strict UTF-8, then UTF-16 little-endian, then UTF-16 big-endian; a UTF-16 decoder is
+        // tried only when the file starts with its byte order mark. Each decoder throws on invalid
+        // bytes, so the loop moves on to the next one instead of returning replacement characters.
         foreach (var encoding in new Encoding[] { new UTF8Encoding(false, true), new UnicodeEncoding(false, true, true), new UnicodeEncoding(true, true, true) })
         {
+            if (encoding is UnicodeEncoding && !bytes.AsSpan().StartsWith(encoding.Preamble)) continue;
             try { return encoding.GetString(bytes).TrimStart('\uFEFF'); } catch (DecoderFallbackException) { }
         }
-        // This is reached only when all three strict decoders fail, and it does not throw.
-        return Encoding.Default.GetString(bytes);
+        // This is reached only when no strict decoder fits. It reads the ANSI code page of the
+        // current culture, such as GBK for Chinese, and does not throw.
+        Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        return Encoding.GetEncoding(System.Globalization.CultureInfo.CurrentCulture.TextInfo.ANSICodePage).GetString(bytes);
     }
 
     private static string ExtractPdf(string file)

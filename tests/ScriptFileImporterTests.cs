@@ -1,7 +1,9 @@
 /*
  * Tests for ScriptFileImporter.Read: PDF reflow with the original bytes, DOCX paragraphs, plain
- * text decoding, and the errors for unknown formats, blank text and a DOCX without its body.
+ * text decoding (UTF-8, UTF-16 with its byte order mark, GBK), and the errors for unknown formats,
+ * blank text and a DOCX without its body.
  */
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
@@ -53,11 +55,15 @@ public class ScriptFileImporterTests
     [Theory]
     [InlineData("script.txt", "utf-8")]
     [InlineData("script.md", "utf-16")]
+    [InlineData("script.txt", "utf-16BE")]
+    [InlineData("script.txt", "gb2312")]
     public void PlainTextIsDecoded(string name, string encoding)
     {
+        Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        CultureInfo.CurrentCulture = new("zh-CN");
         var file = NewFile(name);
-        File.WriteAllText(file, "台词 line", Encoding.GetEncoding(encoding));
-        Assert.Equal("台词 line", ScriptFileImporter.Read(file).Text);
+        File.WriteAllText(file, "台词 lines", Encoding.GetEncoding(encoding));
+        Assert.Equal("台词 lines", ScriptFileImporter.Read(file).Text);
     }
 
     [Fact]
