@@ -78,7 +78,7 @@ static class ScriptFileImporter
             var line = raw.Trim();
             if (line.Length == 0) { if (output.Length > 0 && !output.ToString().EndsWith("\n\n")) output.Append("\n\n"); continue; }
             if (output.Length > 0 && output[^1] != '\n' && Regex.IsMatch(line, @"^[\p{L}\p{N}]") && !Regex.IsMatch(output.ToString().TrimEnd(), @"[。！？.!?:：;；]$"))
-                output.Append(Regex.IsMatch(line, @"^[\x00-\x7F]") ? ' ' : ' ');
+                output.Append(' ');
             else if (output.Length > 0 && output[^1] != '\n') output.Append('\n');
             output.Append(line);
         }
